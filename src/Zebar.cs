@@ -7,7 +7,7 @@ namespace Zebars
 {
     public class ZebarUse
     {
-        public static System.Data.DataSet ds;
+        public static System.Data.DataSet ds = new System.Data.DataSet();
 
         #region  设别类型选择
 
