@@ -112,7 +112,7 @@ namespace Symbol.RFID3
         public void Perform(object postFilter, object triggerInfo, AntennaInfo antennaInfo)
         {
             running = antennaInfo.AntennaID;
-            foreach (KeyValuePair<ushort, byte[]> tag in reader.Field(running).ToList())
+            foreach (KeyValuePair<ushort, byte[]> tag in reader.Field(running))
                 Read(tag.Key, tag.Value);
         }
 
