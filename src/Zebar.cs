@@ -108,7 +108,10 @@ namespace Zebars
 
                 String _AntennaID = e.ReadEventData.TagData.AntennaID.ToString();
 
-                Duplicateremoval(_taID, _hostName, _AntennaID);
+                lock (ds)
+                {
+                    Duplicateremoval(_taID, _hostName, _AntennaID);
+                }
                 return;
             }
             catch (Exception)
@@ -239,9 +242,11 @@ namespace Zebars
                     }
                     catch (OperationFailureException)
                     {
+                        return false;
                     }
                     catch (InvalidUsageException)
                     {
+                        return false;
                     }
                 }
                 catch (Exception)

@@ -72,6 +72,7 @@ public class ZebarUseTests
         RFIDReader rfid = Connect("write", "127.0.0.4");
         rfid.PlaceTag(1, "E20000000000000000000009");
         Assert.True(use.selectTM16("1234", "E20000000000000000000009", "write"));
+        Assert.False(use.selectTM16("5678", "E2000000000000000000000A", "write"));
         use.RFID_Perform_Start("write", Antennas(1));
         Assert.Equal(new[] { "127.0.0.4 1 000000000000000000001234" }, Rows("127.0.0.4"));
     }
