@@ -200,7 +200,7 @@ namespace Zebars
                         m_WriteParams.AccessPassword = UInt32.Parse(strPassword, NumberStyles.HexNumber);
                     }
                     m_WriteParams.MemoryBank = MEMORY_BANK.MEMORY_BANK_EPC;
-                    m_WriteParams.ByteOffset = UInt16.Parse("4");
+                    m_WriteParams.ByteOffset = 4;
 
                     if (Assets16.Length % 2 != 0)
                     {
@@ -219,13 +219,13 @@ namespace Zebars
                         }
                     }
 
-                    m_WriteParams.WriteDataLength = UInt16.Parse((Assets16.Length / 2).ToString());
+                    m_WriteParams.WriteDataLength = Convert.ToUInt16(Assets16.Length / 2);
                     byte[] WriteData = new byte[m_WriteParams.WriteDataLength];
 
                     //修改16进制
                     for (int i = 0; i < m_WriteParams.WriteDataLength; i += 2)
                     {
-                        WriteData[i] = byte.Parse(Assets16.Substring((i) * 2, 2), NumberStyles.HexNumber);
+                        WriteData[i] = byte.Parse(Assets16.Substring(i * 2, 2), NumberStyles.HexNumber);
                         WriteData[i + 1] = byte.Parse(Assets16.Substring((i + 1) * 2, 2), NumberStyles.HexNumber);
                     }
                     m_WriteParams.WriteData = WriteData;
@@ -234,10 +234,7 @@ namespace Zebars
                     {
                         if (m_SelectedTagID != String.Empty)
                         {
-
-                            AntennaInfo ai = null;
-
-                            Controls[indexs].rfidreader.Actions.TagAccess.WriteWait(m_SelectedTagID, m_WriteParams, ai);
+                            Controls[indexs].rfidreader.Actions.TagAccess.WriteWait(m_SelectedTagID, m_WriteParams, null);
                         }
                     }
                     catch (OperationFailureException)
