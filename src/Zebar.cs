@@ -56,7 +56,7 @@ namespace Zebars
                 ushort[] a = new ushort[data.Rows.Count];
                 for (int i = 0; i < data.Rows.Count; i++)
                 {
-                    a[i] = (Convert.ToUInt16(data.Rows[i]["Antenna_Num"].ToString()));
+                    a[i] = Convert.ToUInt16(data.Rows[i]["Antenna_Num"].ToString());
                 }
                 AntennaInfo ai = new AntennaInfo(a);
                 Controls[ID].rfidreader.Actions.Inventory.Perform(null, null, ai);
@@ -101,10 +101,9 @@ namespace Zebars
         {
             try
             {
-                String _taID = e.ReadEventData.TagData.TagID.ToString();
+                String _taID = e.ReadEventData.TagData.TagID;
 
-                Symbol.RFID3.Events _sender = (Symbol.RFID3.Events)sender;
-                String _hostName = _sender.HostName.ToString();
+                String _hostName = ((Symbol.RFID3.Events)sender).HostName;
 
                 String _AntennaID = e.ReadEventData.TagData.AntennaID.ToString();
 
