@@ -86,7 +86,7 @@ namespace Zebars
             return true;
         }
 
-        private RFIDReader connots(RFIDReader rFIDReader, Reader readers)
+        private RFIDReader Connect(RFIDReader rFIDReader, Reader readers)
         {
             rFIDReader.Connect();
             return rFIDReader;
@@ -274,10 +274,10 @@ namespace Zebars
         public ZebarDeviceDriver()
         {
         }
-        public ZebarDeviceDriver(RFIDReader fIDReader, Reader readers)
+        public ZebarDeviceDriver(RFIDReader rFIDReader, Reader readers)
         {
             reader = readers;
-            rfidreader = fIDReader;
+            rfidreader = rFIDReader;
         }
     }
     public class Reader
